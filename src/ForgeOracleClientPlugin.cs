@@ -65,7 +65,7 @@ public sealed class ForgeOracleClientPlugin : BaseUnityPlugin
 
         ConsoleCommands.Register(Runtime, Logger);
 
-        Logger.LogInfo($"{Name} {Version} loaded (game {global::Version.CurrentVersion}).");
+        Logger.LogInfo($"{Name} {Version} loaded (game {(global::Version.CurrentVersion)}).");
     }
 
     private void OnDestroy()

@@ -47,12 +47,12 @@ internal sealed class PluginRuntime
         Recorder.OnRoll(player, hash, roll);
         // A roll changes the state the prediction depends on, so a recompute is forced rather than
         // waiting for the next ordinary invalidation.
-        Controller.Invalidate(force: true);
+        Controller.Invalidate(afterAttempt: true);
     }
 
     public void EndAttempt(Player player)
     {
         Recorder.End(player);
-        Controller.Invalidate(force: true);
+        Controller.Invalidate(afterAttempt: true);
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using BepInEx.Configuration;
-using ForgeOracle.Plugin.Ui;
+using ForgeOracle.Plugin.UI;
 using UnityEngine;
 
 namespace ForgeOracle.Plugin.Configuration
@@ -154,5 +154,13 @@ namespace ForgeOracle.Plugin.Configuration
 
         /// <summary>Clamped prediction count.</summary>
         public int ClampedCount => Math.Max(1, Math.Min(20, PredictionCount.Value));
+    }
+
+    /// <summary>The interface language; Auto follows the game's.</summary>
+    internal enum LanguageOption
+    {
+        Auto,
+        English,
+        Spanish,
     }
 }

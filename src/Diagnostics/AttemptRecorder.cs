@@ -111,7 +111,7 @@ namespace ForgeOracle.Plugin.Diagnostics
             // The scan starts at the highest quality so that a success wins over any lower count
             // change. With before = 2 and the copy counted as consumed, it works like this: a gain
             // at q3 gives Success, a q2 count left unchanged gives NoChange, a gain at q1 gives
-            // LevelLoss, and no gain at all gives ItemDestroyed.
+            // LevelLoss, and no gain at all gives Destroyed.
             for (int quality = after.Length - 1; quality >= 0; quality--)
             {
                 int delta = after[quality] - pending.CountsBefore[quality]
@@ -128,7 +128,7 @@ namespace ForgeOracle.Plugin.Diagnostics
                 return;
             }
 
-            pending.Observation.Observed = PredictionStatus.ItemDestroyed;
+            pending.Observation.Observed = PredictionStatus.Destroyed;
         }
 
         void Store(AttemptObservation observation)

@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using System.Globalization;
-using ForgeOracle.Core;
+using ForgeOracle.Core.Abstractions;
 using ForgeOracle.Core.Items;
 using ForgeOracle.Core.Prediction;
 using ForgeOracle.Plugin.Compatibility;
 using ForgeOracle.Plugin.Game;
+using ForgeOracle.Plugin.Prediction;
 
 namespace ForgeOracle.Plugin.Diagnostics
 {

@@ -136,7 +136,7 @@ namespace ForgeOracle.Plugin.Prediction
         {
             var result = state == SelectionState.Ready && selection != null
                 ? Predict(selection)
-                : _pipeline.Unknown(UnknownReason.GameDataMissing);
+                : _pipeline.Unknown(UnknownReason.NoUpgraderResource);
 
             Current = result;
             // The note comes from the last detected environment. Results that did not run Predict
@@ -156,16 +156,16 @@ namespace ForgeOracle.Plugin.Prediction
             catch (Exception ex)
             {
                 _log.LogError($"Prediction failed for {selection.Recipe.m_item?.name}: {ex}");
-                // Any exception becomes a PredictionError result, so the panel shows a reason
+                // Any exception becomes a ProviderError result, so the panel shows a reason
                 // instead of the patch reporting a failure.
-                return _pipeline.Unknown(UnknownReason.PredictionError, ex.Message);
+                return _pipeline.Unknown(UnknownReason.ProviderError, ex.Message);
             }
         }
 
         private void LogResult(ForgeSelection selection, PredictionResult result)
         {
             // Provider failures are logged even with debug logging off.
-            if (result.Reason == UnknownReason.PredictionError)
+            if (result.Reason == UnknownReason.ProviderError)
             {
                 _log.LogError($"Provider {result.ProviderId} failed: {result.Error}");
                 return;

@@ -54,7 +54,7 @@ namespace ForgeOracle.Plugin.Prediction
             var rules = ResolveRules(env.Resolver, selection, count, out string problem);
             if (!rules.ContainsKey(selection.TargetQuality))
             {
-                return PredictionResult.Unknown(UnknownReason.MissingRules, env.Provider.Id, env.Provider.DisplayName,
+                return PredictionResult.Unknown(UnknownReason.MissingThresholds, env.Provider.Id, env.Provider.DisplayName,
                     env.Issues, problem);
             }
 

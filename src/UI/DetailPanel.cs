@@ -120,7 +120,7 @@ internal sealed class DetailPanel
     }
 
     /// <summary>
-    /// In <see cref="PanelSide.Free"/> the panel goes to whichever side of the
+    /// In <see cref="PanelSide.Auto"/> the panel goes to whichever side of the
     /// recipe list has room, otherwise to the roomier side.
     /// </summary>
     private void Place(PluginConfig cfg)
@@ -128,7 +128,7 @@ internal sealed class DetailPanel
         // This is checked on every Apply for as long as the setting is true.
         if (cfg.ResetPanelPosition.Value) cfg.ResetPanel();
 
-        _side = cfg.Side.Value == PanelSide.Free ? FreeSide(cfg.UiScale.Value) : cfg.Side.Value;
+        _side = cfg.Side.Value == PanelSide.Auto ? FreeSide(cfg.UiScale.Value) : cfg.Side.Value;
         var right = _side == PanelSide.Right;
 
         // Anchored at the list's top-right corner with a left pivot, so the panel grows outward.

@@ -1,5 +1,6 @@
 using BepInEx.Configuration;
 using ForgeOracle.Core.Abstractions;
+using ForgeOracle.Core.Prediction;
 using ForgeOracle.Plugin.Configuration;
 using ForgeOracle.Plugin.Diagnostics;
 using ForgeOracle.Plugin.Game;
@@ -62,10 +63,10 @@ namespace ForgeOracle.Plugin.UI
 
         public ViewModel Build(PredictionResult result, ForgeSelection selection, string? forecastNoteKey, RngSelfTestResult rng)
         {
-            // With the option on, every confidence below ExactVerified is hidden, even when the
+            // With the option on, every confidence below Verified is hidden, even when the
             // roll itself is known.
             bool hidden = _cfg.HideWhenUnverified.Value
-                && result.Confidence != PredictionConfidence.ExactVerified;
+                && result.Confidence != PredictionConfidence.Verified;
 
             // A null Next is treated as unavailable even when IsKnown is set, because every
             // known-path line below dereferences it.
@@ -103,8 +104,8 @@ namespace ForgeOracle.Plugin.UI
 
         private ViewModel Unavailable(PredictionResult result, ForgeSelection? selection, string reason)
         {
-            // Only Unsupported gets the "modified" label. Every other reason shares "unavailable".
-            string labelKey = result.Reason == UnknownReason.Unsupported
+            // Only ModifiedAlgorithm gets the "modified" label. Every other reason shares "unavailable".
+            string labelKey = result.Reason == UnknownReason.ModifiedAlgorithm
                 ? "compact.modified"
                 : "compact.unavailable";
             var lines = new List<string>
@@ -298,7 +299,7 @@ namespace ForgeOracle.Plugin.UI
         }
 
         /// <summary>
-        /// The key is built from the enum name, such as "confidence.ExactVerified".
+        /// The key is built from the enum name, such as "confidence.Verified".
         /// </summary>
         private string ConfidenceText(PredictionConfidence confidence) => _loc.Get("confidence." + confidence);
     }

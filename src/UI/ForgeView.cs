@@ -35,7 +35,7 @@ internal sealed class ForgeView
 
         _compact.Apply(model, gui, _cfg.ShowCompact.Value, _cfg.UiScale.Value);
 
-        // The enum name selects the tooltip key, for example "tooltip.Bounds".
+        // The enum name selects the tooltip key, for example "tooltip.RepeatedAttempts".
         var mode = _cfg.Forecast.Value.ToString();
         _panel!.Apply(model, _cfg,
             _loc.Get("panel.title"),
@@ -85,15 +85,15 @@ internal sealed class ForgeView
         _panel = DetailPanel.Create(gui, _cfg,
             () => _cfg.ExpandedLayout.Value = !_cfg.ExpandedLayout.Value,
             () => _cfg.Forecast.Value = _cfg.Forecast.Value == ForecastMode.Progression
-                ? ForecastMode.Bounds : ForecastMode.Progression);
+                ? ForecastMode.RepeatedAttempts : ForecastMode.Progression);
     }
 
     private void PlayWarningSound(InventoryGui gui, ViewModel model)
     {
-        // Plays only on a transition into Impossible. After Hide, _model is null, so showing an
-        // impossible state again plays the sound again.
-        var enteringImpossible = model.Status == PredictionStatus.Impossible
-                                 && (_model == null || _model.Status != PredictionStatus.Impossible);
+        // Plays only on a transition into Destroyed. After Hide, _model is null, so showing a
+        // destroyed state again plays the sound again.
+        var enteringImpossible = model.Status == PredictionStatus.Destroyed
+                                 && (_model == null || _model.Status != PredictionStatus.Destroyed);
         if (!_cfg.EnableSounds.Value || !enteringImpossible) return;
 
         // Reuses the craft button's sound prefab. Nothing plays if the button has none.

@@ -13,9 +13,9 @@ internal static class Palette
     /// </summary>
     public static string For(PredictionStatus status, bool colorblind) => status switch
     {
-        PredictionStatus.Guaranteed => colorblind ? "#4DA6FF" : "#6BD66B",
-        PredictionStatus.Impossible => colorblind ? "#FF9900" : "#FF5C5C",
-        PredictionStatus.Uncertain => colorblind ? "#FFE066" : "#FFB34D",
+        PredictionStatus.Success => colorblind ? "#4DA6FF" : "#6BD66B",
+        PredictionStatus.Destroyed => colorblind ? "#FF9900" : "#FF5C5C",
+        PredictionStatus.LevelLoss => colorblind ? "#FFE066" : "#FFB34D",
         PredictionStatus.Unknown => "#D0D0D0",
         _ => "#9A9A9A",
     };
