@@ -27,6 +27,8 @@ namespace ForgeOracle.Example
         public Terminal Console { get; } = new Terminal();
         public GameObject Loader { get; private set; }
 
+        private readonly List<Recipe> _recipes = new List<Recipe>();
+
         public static Host Start()
         {
             var host = new Host();
@@ -82,8 +84,6 @@ namespace ForgeOracle.Example
             // The sound prefab woke when it was made; that played nothing.
             Sound.Played.Clear();
         }
-
-        private readonly List<Recipe> _recipes = new List<Recipe>();
 
         private static readonly (string, string)[] Words =
         {

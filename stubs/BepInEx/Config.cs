@@ -146,7 +146,6 @@ namespace BepInEx.Configuration
         public ConfigDefinition Definition { get; protected set; }
         public ConfigDescription Description { get; protected set; }
         public Type SettingType { get; protected set; }
-        public object DefaultValue { get; protected set; }
         public abstract object BoxedValue { get; set; }
 
         public string GetSerializedValue() => TomlValue.Write(BoxedValue);
@@ -169,11 +168,9 @@ namespace BepInEx.Configuration
             Definition = definition;
             Description = description ?? new ConfigDescription("");
             SettingType = typeof(T);
-            base.DefaultValue = defaultValue;
             _value = Clamp(TomlValue.TryRead(savedText, typeof(T), out var saved) ? (T)saved : defaultValue);
         }
 
-        public new T DefaultValue => (T)base.DefaultValue;
         public override object BoxedValue { get => Value; set => Value = (T)value; }
 
         // Clamped to the range if any; a change saves the file and raises its SettingChanged.
