@@ -91,7 +91,7 @@ namespace ForgeOracle.Example
             ("item_shield_bronze", "Bronze buckler"), ("item_shield_bronze_description", "A small bronze shield."),
             ("item_knife_flint", "Flint knife"), ("item_knife_flint_description", "A sharp flint edge."),
             ("msg_upgrade_success", "Upgrade succeeded"), ("msg_upgrade_nochange", "Nothing happened"),
-            ("msg_upgrade_broken", "The item was destroyed"),
+            ("msg_upgrade_broken", "The item was destroyed"), ("msg_upgrade_downgrade", "The item lost a level"),
         };
 
         private static RectTransform Rect(string name, Transform parent, Vector2 position, Vector2 size)
@@ -159,6 +159,7 @@ namespace ForgeOracle.Example
         {
             UnityEngine.Object.Destroy(Loader);
             new Harmony(RollPatchOwner).UnpatchSelf();
+            new Harmony(ForesightForgePlugin.Guid).UnpatchSelf();
             Chainloader.PluginInfos.Clear();
             Terminal.commands.Clear();
         }

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using BepInEx.Bootstrap;
+using ForesightForge;
 using ForgeOracle.Plugin;
 using ForgeOracle.Plugin.UI;
 using HarmonyLib;
@@ -208,6 +210,25 @@ public sealed class JobTests : IDisposable
         Assert.Contains("ForesightForge TierScaled, idol tier 1", w.Panel);
         // Roll 0.822 misses by more than halfway to the break band: TierScaled takes a level.
         Assert.Matches(@" 5\. \+3  <color=[^>]+>LEVEL -1<", w.Panel);
+        // ForesightForge takes the level in the game too: the buckler's second attempt.
+        Assert.Matches(@"predicted LevelLoss .* observed LevelLoss -> q1 .* => MATCH",
+            w.Run("select ShieldBronzeBuckler", "click craft", "click craft"));
+        Assert.Equal(1, w.Host.Player.GetInventory().m_inventory.Single(i => i.m_shared.m_name == "$item_shield_bronze").m_quality);
+    }
+
+    [Fact]
+    public void Job9_a_craft_patch_warns_unless_its_mod_rules_are_in_force()
+    {
+        // In Vanilla mode the vanilla rules are in force, so ForesightForge's own prefix is another mod's.
+        string file = Path.Combine(w.Dir, "BepInEx", "config", ForesightForgePlugin.Guid + ".cfg");
+        File.WriteAllText(file, "[General]\nOutcomeMode = Vanilla\n");
+        w.Run("load foresightforge", "select SwordIron");
+        Assert.Contains("Warning craft-patch (com.modauthor.foresightforge)", w.Run("forgeoracle status"));
+        Assert.Contains("· UNVERIFIED", w.Compact);
+        File.WriteAllText(file, "[General]\nOutcomeMode = TierScaled\n");
+        Chainloader.PluginInfos[ForesightForgePlugin.Guid].Instance.Config.Reload();
+        Assert.DoesNotContain("craft-patch", w.Run("forgeoracle refresh", "forgeoracle status"));
+        Assert.Contains("· VERIFIED", w.Compact);
     }
 
     [Fact]
