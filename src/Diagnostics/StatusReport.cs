@@ -28,8 +28,8 @@ namespace ForgeOracle.Plugin.Diagnostics
         /// </summary>
         public IEnumerable<string> Status()
         {
-            ForgeEnvironment env = ForgeEnvironment.Detect("velnovex.valheim.forgeoracleclient");
-            yield return "Forge Oracle " + "1.0.0" + ", game " + Version.CurrentVersion;
+            ForgeEnvironment env = ForgeEnvironment.Detect(ForgeOracleClientPlugin.Guid);
+            yield return "Forge Oracle " + ForgeOracleClientPlugin.Version + ", game " + Version.CurrentVersion;
             yield return "Enabled: " + _runtime.Config.Enabled.Value;
             yield return "RNG self-test: " + _runtime.Rng;
             yield return "Forge implementation: " + env.Provider.DisplayName + " (" + env.Provider.Id + ")";
@@ -100,7 +100,7 @@ namespace ForgeOracle.Plugin.Diagnostics
 
         public IEnumerable<string> Providers()
         {
-            ForgeEnvironment env = ForgeEnvironment.Detect("velnovex.valheim.forgeoracleclient");
+            ForgeEnvironment env = ForgeEnvironment.Detect(ForgeOracleClientPlugin.Guid);
             foreach (IRulesResolver resolver in ForgeEnvironment.AllResolvers())
             {
                 KnownMod mod = KnownMods.Find(resolver.PluginGuid);

@@ -157,14 +157,14 @@ namespace ForgeOracle.Plugin.UI
             lines.Add(_loc.Format("panel.provider", result.ProviderName));
             // The localization key comes from the enum name, so renaming a SeedOrigin member needs
             // a matching "panel.seed.*" text.
-            lines.Add("<color=#A8A8A8>" + _loc.Get("panel.seed." + next.SeedOrigin) + "</color>");
+            lines.Add("<color=" + Palette.Muted + ">" + _loc.Get("panel.seed." + next.SeedOrigin) + "</color>");
 
             // The pipeline has already turned a self-test that ran and failed into RngMismatch, so
             // a known result reaching here with Passed false is flagged rather than shown as
             // plain.
             if (!rng.Passed)
             {
-                lines.Add("<color=#FFCC66>! " + _loc.Format("warn.unverified", _loc.Get("warn.rng")) + "</color>");
+                lines.Add("<color=" + Palette.Warning + ">! " + _loc.Format("warn.unverified", _loc.Get("warn.rng")) + "</color>");
             }
 
             AddIssues(lines, result.Issues, IssueSeverity.Warning);
@@ -194,7 +194,7 @@ namespace ForgeOracle.Plugin.UI
 
             if (noteKey != null)
             {
-                lines.Add("<color=#A8A8A8><size=85%>" + _loc.Get(noteKey) + "</size></color>");
+                lines.Add("<color=" + Palette.Muted + "><size=85%>" + _loc.Get(noteKey) + "</size></color>");
             }
 
             return string.Join("\n", lines.ToArray());
@@ -214,7 +214,7 @@ namespace ForgeOracle.Plugin.UI
             }
             if (_cfg.ShowSeedTransitions.Value)
             {
-                text += string.Format("  <color={0}>{1} → {2}</color>", "#A8A8A8", row.Roll.Seed, row.Roll.NextSeed);
+                text += string.Format("  <color={0}>{1} → {2}</color>", Palette.Muted, row.Roll.Seed, row.Roll.NextSeed);
             }
             // A conditional row is greyed and italic as a whole. The outer grey wraps the inner
             // status color.
@@ -223,7 +223,7 @@ namespace ForgeOracle.Plugin.UI
                 return text;
             }
 
-            return "<color=#A8A8A8><i>" + text + " (" + _loc.Get("panel.forecast.conditional") + ")</i></color>";
+            return "<color=" + Palette.Muted + "><i>" + text + " (" + _loc.Get("panel.forecast.conditional") + ")</i></color>";
         }
 
         private string Header(ForgeSelection? selection)
@@ -242,7 +242,7 @@ namespace ForgeOracle.Plugin.UI
             {
                 // Relies on the recipe having an item prefab.
                 string prefab = selection.Recipe.m_item!.gameObject.name;
-                line += "\n<color=#A8A8A8><size=85%>" + prefab + "</size></color>";
+                line += "\n<color=" + Palette.Muted + "><size=85%>" + prefab + "</size></color>";
             }
 
             return line;
@@ -254,7 +254,7 @@ namespace ForgeOracle.Plugin.UI
             // the numeric line.
             if (rules.Failure.Classifier != null)
             {
-                return "<color=#A8A8A8>" + rules.Failure.Description + "</color>";
+                return "<color=" + Palette.Muted + ">" + rules.Failure.Description + "</color>";
             }
 
             return _loc.Format("panel.break", rules.BreakChance.ToString("0.000000", Invariant));
@@ -268,7 +268,7 @@ namespace ForgeOracle.Plugin.UI
                 // shown.
                 if (issue.Severity >= minimum)
                 {
-                    lines.Add("<color=#FFCC66><size=85%>! " + issue.Detail + "</size></color>");
+                    lines.Add("<color=" + Palette.Warning + "><size=85%>! " + issue.Detail + "</size></color>");
                 }
             }
         }
