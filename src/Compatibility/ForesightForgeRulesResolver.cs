@@ -101,11 +101,11 @@ namespace ForgeOracle.Plugin.Compatibility
 
         private object Mode()
         {
-            PropertyInfo m = PluginType == null
+            PropertyInfo property = PluginType == null
                 ? null
                 : AccessTools.Property(PluginType, "EffectiveOutcomeMode");
             // The property is static, so it is read with a null target.
-            return m == null ? null : m.GetValue(null, null);
+            return property == null ? null : property.GetValue(null, null);
         }
 
         // Maps ForesightForge's failure type to the core failure kind.

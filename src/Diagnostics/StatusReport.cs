@@ -63,12 +63,12 @@ namespace ForgeOracle.Plugin.Diagnostics
                          + LiveSeeds.Count(sel.Player) + " entries";
             if (sel.Idol != null)
             {
-                ItemDrop.ItemData.SharedData k = sel.Idol.m_itemData.m_shared;
+                ItemDrop.ItemData.SharedData shared = sel.Idol.m_itemData.m_shared;
                 // "R" is the round-trip format, so the exact float values are shown rather than a
                 // rounded figure.
-                yield return "Idol " + sel.Idol.name + ": upgrade " + k.m_upgradeChance.ToString("R")
-                             + ", break " + k.m_breakChance.ToString("R") + ", "
-                             + "refund " + k.m_breakReturnIngreientsAmount.ToString("R");
+                yield return "Idol " + sel.Idol.name + ": upgrade " + shared.m_upgradeChance.ToString("R")
+                             + ", break " + shared.m_breakChance.ToString("R") + ", "
+                             + "refund " + shared.m_breakReturnIngreientsAmount.ToString("R");
             }
         }
 

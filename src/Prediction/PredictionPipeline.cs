@@ -82,13 +82,13 @@ namespace ForgeOracle.Plugin.Prediction
             // Covers count consecutive qualities: target 3 with count 4 tries 3, 4, 5 and 6.
             for (int q = selection.TargetQuality; q < selection.TargetQuality + count; q++)
             {
-                if (!resolver.TryResolve(selection, q, out var item, out problem) || item == null)
+                if (!resolver.TryResolve(selection, q, out var resolved, out problem) || resolved == null)
                 {
                     // Stops at the first quality that cannot be resolved, so the map never has
                     // gaps. problem keeps that step's message.
                     break;
                 }
-                rules[q] = item;
+                rules[q] = resolved;
             }
 
             return rules;

@@ -92,9 +92,9 @@ internal sealed class ForgeView
     {
         // Plays only on a transition into Destroyed. After Hide, _model is null, so showing a
         // destroyed state again plays the sound again.
-        var enteringImpossible = model.Status == PredictionStatus.Destroyed
+        var enteringDestroyed = model.Status == PredictionStatus.Destroyed
                                  && (_model == null || _model.Status != PredictionStatus.Destroyed);
-        if (!_cfg.EnableSounds.Value || !enteringImpossible) return;
+        if (!_cfg.EnableSounds.Value || !enteringDestroyed) return;
 
         // Reuses the craft button's sound prefab. Nothing plays if the button has none.
         var prefab = gui.m_craftButton.GetComponent<ButtonSfx>()?.m_sfxPrefab;
