@@ -89,8 +89,7 @@ namespace ForgeOracle.Plugin.Diagnostics
                        ActualRoll.HasValue ? ActualRoll.Value.ToString("0.000000", inv) : "-",
                        ActualNextSeed.HasValue ? ActualNextSeed.Value.ToString(inv) : "-",
                        SuccessAtRoll.ToString("0.0000", inv), BreakAtRoll.ToString("0.0000", inv),
-                       !Predicted.IsKnown ? "NOT PREDICTED" : (Matches ? "MATCH" : "MISMATCH"))
-                   ;
+                       !Predicted.IsKnown ? "NOT PREDICTED" : (Matches ? "MATCH" : "MISMATCH"));
         }
     }
 }

@@ -73,7 +73,7 @@ namespace ForgeOracle.Plugin.Diagnostics
             // This is read after the roll, so the value under this key is the seed stored for the
             // next attempt.
             observation.ActualNextSeed = LiveSeeds.TryGet(player, hash, out seed)
-                ? (int?)seed
+                ? seed
                 : null;
 
             if (_pending.Selection.Idol != null)

@@ -22,7 +22,7 @@ namespace ForgeOracle.Plugin.Diagnostics
                 "forgeoracle",
                 "[" + string.Join("|", Subcommands) + "] Forge Oracle diagnostics",
                 (Terminal.ConsoleEventArgs args) => Run(runtime, args, log),
-                optionsFetcher: delegate { return new System.Collections.Generic.List<string>(Subcommands); });
+                optionsFetcher: delegate { return new List<string>(Subcommands); });
         }
 
         static void Run(PluginRuntime runtime, Terminal.ConsoleEventArgs args, ManualLogSource log)

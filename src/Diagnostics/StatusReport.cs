@@ -5,7 +5,6 @@ using ForgeOracle.Core.Items;
 using ForgeOracle.Core.Prediction;
 using ForgeOracle.Plugin.Compatibility;
 using ForgeOracle.Plugin.Game;
-using ForgeOracle.Plugin.Prediction;
 
 namespace ForgeOracle.Plugin.Diagnostics
 {
@@ -51,7 +50,7 @@ namespace ForgeOracle.Plugin.Diagnostics
 
             ItemIdentity id = sel.Identity();
             yield return "Prefab: " + id.PrefabName + " (hash " + id.PrefabHash + "), token " + id.NameToken
-                         + ", " + "name " + global::Localization.instance.Localize(id.NameToken);
+                         + ", name " + global::Localization.instance.Localize(id.NameToken);
             yield return "Quality " + sel.CurrentQuality + " -> " + sel.TargetQuality
                          + " (declared max " + id.MaxQuality + ")";
             int key = UpgradeKeys.ComputeKey(id, sel.TargetQuality);
@@ -85,10 +84,9 @@ namespace ForgeOracle.Plugin.Diagnostics
                 return new[] { why };
             }
 
-            PredictionPipeline pipeline = _runtime.Pipeline;
             // The count is clamped to 1..20 like PluginConfig.ClampedCount, e.g. 0 becomes 1 and
             // 50 becomes 20.
-            PredictionResult result = pipeline.Predict(sel, System.Math.Max(1, System.Math.Min(20, count)));
+            PredictionResult result = _runtime.Pipeline.Predict(sel, System.Math.Max(1, System.Math.Min(20, count)));
             List<string> lines = new List<string>();
             lines.Add(result.Status + " (" + result.Confidence + ", " + result.ProviderName + ") " + result.Reason);
             lines.Add("Repeated attempts at +" + sel.TargetQuality + ":");
@@ -107,7 +105,7 @@ namespace ForgeOracle.Plugin.Diagnostics
                 // An empty PluginGuid marks a built-in resolver with no plugin to look up; an
                 // empty version string is printed as "no".
                 string loaded = resolver.PluginGuid.Length == 0 ? "built in" : ModReflection.Version(resolver.PluginGuid);
-                yield return resolver.Id + ": " + "active=" + resolver.IsActive(env.Scan)
+                yield return resolver.Id + ": active=" + resolver.IsActive(env.Scan)
                              + ", loaded=" + (loaded.Length > 0 ? loaded : "no") + ", "
                              + "audited=" + (mod?.AuditedVersion ?? "-")
                              + ", live-validated=" + LiveValidation.IsValidated(resolver.PluginGuid);
@@ -143,9 +141,9 @@ namespace ForgeOracle.Plugin.Diagnostics
             yield return "Seed: " + (now.Next?.SeedOrigin.ToString() ?? "unavailable");
         }
 
-        private static IEnumerable<string> IssueLines(IReadOnlyList<Core.Abstractions.CompatibilityIssue> issues)
+        private static IEnumerable<string> IssueLines(IReadOnlyList<CompatibilityIssue> issues)
         {
-            foreach (Core.Abstractions.CompatibilityIssue i in issues)
+            foreach (CompatibilityIssue i in issues)
             {
                 yield return "  " + i;
             }

@@ -51,7 +51,7 @@ namespace ForgeOracle.Plugin.Game
             string name = player.GetPlayerName();
             // An empty name means the character name is not known yet, so no seed is returned
             // rather than a seed derived from "".
-            return name.Length != 0 ? (int?)UpgradeKeys.InitialSeed(name, key) : null;
+            return name.Length != 0 ? UpgradeKeys.InitialSeed(name, key) : null;
         }
     }
 }

@@ -172,7 +172,7 @@ internal sealed class DetailPanel
 
     private static void Layout(RectTransform root)
     {
-        var group = root.gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+        var group = root.gameObject.AddComponent<VerticalLayoutGroup>();
         group.padding = new RectOffset(14, 14, 12, 12);
         group.spacing = 6f;
         group.childControlWidth = true;
@@ -182,7 +182,7 @@ internal sealed class DetailPanel
         group.childForceExpandWidth = true;
         group.childForceExpandHeight = false;
 
-        var fitter = root.gameObject.AddComponent<UnityEngine.UI.ContentSizeFitter>();
+        var fitter = root.gameObject.AddComponent<ContentSizeFitter>();
         fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
         fitter.horizontalFit = ContentSizeFitter.FitMode.Unconstrained;
     }

@@ -82,7 +82,7 @@ namespace ForgeOracle.Plugin.UI
             var next = result.Next;
             string key = CompactKey(next);
             string color = Palette.For(next.Status, _cfg.ColorblindPalette.Value);
-            string detail = string.Join("\n", KnownLines(result, next, selection, rng).ToArray());
+            string detail = string.Join("\n", KnownLines(result, next, selection, rng));
 
             return new ViewModel(next.Status, key, color, detail, Forecast(result, forecastNoteKey))
             {
@@ -119,7 +119,7 @@ namespace ForgeOracle.Plugin.UI
             AddIssues(lines, result.Issues, IssueSeverity.Warning);
 
             string color = Palette.For(PredictionStatus.Unknown, false);
-            return new ViewModel(PredictionStatus.Unknown, _loc.Get(labelKey), color, string.Join("\n", lines.ToArray()), "")
+            return new ViewModel(PredictionStatus.Unknown, _loc.Get(labelKey), color, string.Join("\n", lines), "")
             {
                 Icon = selection?.Item.GetIcon(),
             };
@@ -197,7 +197,7 @@ namespace ForgeOracle.Plugin.UI
                 lines.Add("<color=" + Palette.Muted + "><size=85%>" + _loc.Get(noteKey) + "</size></color>");
             }
 
-            return string.Join("\n", lines.ToArray());
+            return string.Join("\n", lines);
         }
 
         private string Row(AttemptForecast row)
