@@ -24,7 +24,7 @@ public sealed class JobTests : IDisposable
     public void Dispose() => w.Dispose();
 
     [Fact]
-    public void Job1_client_registers_the_command_and_its_patches()
+    public void Client_registers_the_command_and_its_patches()
     {
         Assert.Contains("[Info   :ForgeOracleClient] ForgeOracleClient 1.0.0 loaded (game 0.221.4).", w.Output);
         Assert.True(Terminal.commands.ContainsKey("forgeoracle"));
@@ -36,7 +36,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public async System.Threading.Tasks.Task Job1_batch_mode_process_stays_idle()
+    public async System.Threading.Tasks.Task Batch_mode_process_stays_idle()
     {
         string dll = Path.Combine(AppContext.BaseDirectory, "ForgeOracle.Example.dll");
         Assert.True(File.Exists(dll) && File.Exists(Path.ChangeExtension(dll, ".runtimeconfig.json")));
@@ -56,7 +56,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job2_compact_line_shows_the_outcome_the_attempt_then_has()
+    public void Compact_line_shows_the_outcome_the_attempt_then_has()
     {
         var hud = new Dictionary<string, string>
         {
@@ -77,7 +77,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job3_F8_shows_the_panel_and_the_mode_button_switches_the_table()
+    public void F8_shows_the_panel_and_the_mode_button_switches_the_table()
     {
         w.Run("select SwordIron");
         Assert.Equal("", w.Panel);
@@ -92,7 +92,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job4_a_predicted_destruction_needs_a_second_click()
+    public void A_predicted_destruction_needs_a_second_click()
     {
         w.Config.ConfirmDestruction.Value = true;
         w.Run("select SwordIron");
@@ -105,7 +105,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job5_sound_plays_once_on_entering_a_predicted_destruction()
+    public void Sound_plays_once_on_entering_a_predicted_destruction()
     {
         w.Config.EnableSounds.Value = true;
         Assert.DoesNotContain("sound", w.Run("select ShieldBronzeBuckler"));
@@ -114,7 +114,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job6_an_attempt_is_logged_as_a_match_and_counted()
+    public void An_attempt_is_logged_as_a_match_and_counted()
     {
         w.Run("select SwordIron");
         Assert.Matches(@"\[Info   :ForgeOracleClient\] \[Validation\] .* SwordIron \+2->\+3: predicted Destroyed .* => MATCH",
@@ -129,14 +129,14 @@ public sealed class JobTests : IDisposable
     [InlineData("history", "0/0 attempts matched this session")]
     [InlineData("selftest", "forgeoracle: RNG self-test 256/256 seeds match Unity")]
     [InlineData("nonsense", "forgeoracle: unknown subcommand. Try: status, item, predict, providers, history, selftest, refresh, debug, reload, resetpanel")]
-    public void Job7_subcommand_prints_its_report(string sub, string line)
+    public void Subcommand_prints_its_report(string sub, string line)
     {
         w.Run("select SwordIron");
         Assert.Contains(line, w.Run("forgeoracle " + sub));
     }
 
     [Fact]
-    public void Job7_predict_chains_the_seeds_and_marks_rows_after_a_failure()
+    public void Predict_chains_the_seeds_and_marks_rows_after_a_failure()
     {
         w.Run("select SwordIron");
         var rows = Regex.Matches(w.Run("forgeoracle predict 5"),
@@ -149,7 +149,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job7_debug_logs_every_recompute_that_refresh_forces()
+    public void Debug_logs_every_recompute_that_refresh_forces()
     {
         w.Run("select SwordIron");
         Assert.Contains("forgeoracle: debug logging on", w.Run("forgeoracle debug"));
@@ -159,7 +159,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job7_reload_reads_the_edited_file()
+    public void Reload_reads_the_edited_file()
     {
         w.Run("select SwordIron");
         string file = Path.Combine(w.Dir, "BepInEx", "config", ForgeOracleClientPlugin.Guid + ".cfg");
@@ -170,7 +170,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job7_resetpanel_moves_a_dragged_panel_back()
+    public void Resetpanel_moves_a_dragged_panel_back()
     {
         w.Run("select SwordIron", "key F8");
         Assert.Contains("panel  | at (52, -30)", w.Run("drag 40 -30"));
@@ -182,7 +182,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job8_texts_follow_the_game_language_into_Spanish()
+    public void Texts_follow_the_game_language_into_Spanish()
     {
         w.Run("language Spanish", "select SwordIron", "key F8");
         Assert.Contains("PRÓXIMA MEJORA: OBJETO DESTRUIDO", w.Compact);
@@ -191,7 +191,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job9_a_foreign_roll_patch_gives_the_modified_label()
+    public void A_foreign_roll_patch_gives_the_modified_label()
     {
         w.Config.ShowDetailPanel.Value = true;
         w.Run("patch roll", "select SwordIron");
@@ -201,7 +201,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job9_ForesightForge_TierScaled_rules_are_used_when_loaded()
+    public void ForesightForge_TierScaled_rules_are_used_when_loaded()
     {
         w.Config.ShowDetailPanel.Value = true;
         w.Config.ShowExactRoll.Value = true;
@@ -217,7 +217,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job9_a_craft_patch_warns_unless_its_mod_rules_are_in_force()
+    public void A_craft_patch_warns_unless_its_mod_rules_are_in_force()
     {
         // In Vanilla mode the vanilla rules are in force, so ForesightForge's own prefix is another mod's.
         string file = Path.Combine(w.Dir, "BepInEx", "config", ForesightForgePlugin.Guid + ".cfg");
@@ -232,7 +232,7 @@ public sealed class JobTests : IDisposable
     }
 
     [Fact]
-    public void Job10_without_RefreshOnStateChanges_the_stale_notice_stays_until_refresh()
+    public void Without_RefreshOnStateChanges_the_stale_notice_stays_until_refresh()
     {
         w.Config.RefreshOnStateChanges.Value = false;
         w.Config.ShowDetailPanel.Value = true;
